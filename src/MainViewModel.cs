@@ -422,12 +422,12 @@ public class MainViewModel : Bindable
 
     /// <summary>Liest eine vorhandene Tabelle aus – ohne die Oberfläche zu be- oder veraendern.</summary>
     public List<ImportZeile> ImportVorschau(ImportDaten d, bool soll) =>
-        ImportUebernahme.Anwenden(Daten, d, soll, pruefen: false, AbrechnungAnlegen);
+        ImportUebernahme.Anwenden(Daten, d, soll, ausfuehren: false, AbrechnungAnlegen);
 
     /// <summary>Abrechnungen aus einer vorhandenen Liste übernehmen</summary>
     public void ImportAusfuehren(ImportDaten d, bool soll)
     {
-        ImportUebernahme.Anwenden(Daten, d, soll, pruefen: true, AbrechnungAnlegen);
+        ImportUebernahme.Anwenden(Daten, d, soll, ausfuehren: true, AbrechnungAnlegen);
 
         // Das erste eben importierte Objekt vorwählen.
         var erstes = d.Objekte.Select(io => Objekte.FirstOrDefault(o =>
@@ -519,7 +519,7 @@ public class MainViewModel : Bindable
         // null.
         if (wahl.Name == null) return;
         Abrechnung.Heizung.Mengeneinheit = wahl.Einheit;
-        Abrechnung.Heizung.Heizwert = wahl.kWh;
+        Abrechnung.Heizung.Heizwert = wahl.Heizwert;
         // Only the entry named "Fernwärme" switches to heat delivery. Every other fuel clears the
         // flag.
         Abrechnung.Heizung.Waermelieferung = wahl.Name == "Fernwärme";
