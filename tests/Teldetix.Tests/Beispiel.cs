@@ -1,5 +1,8 @@
 using System.Runtime.CompilerServices;
 
+// Settings are one per process (Einstellungen.Aktuell), so the tests run one after the other.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Teldetix.Tests;
 
 /// <summary>Ein kleines Haus für die Tests, angelegt über das Hauptmodell wie im Fenster.</summary>
