@@ -64,7 +64,7 @@ internal static class Beispiel
         var brandt = Mieter(vm, e2, "Brandt", "2019-05-01", "2024-06-30");
         var conrad = Mieter(vm, e2, "Conrad", "2024-07-01", personen: 3);
         var praxis = Mieter(vm, e3, "", "2024-04-01", personen: 2, anrede: "Firma");
-        praxis.Firma = "Dental GmbH"; praxis.UmsatzsteuerProzent = 19;
+        praxis.Firma = "Dental GmbH"; praxis.Vorname = ""; praxis.UmsatzsteuerProzent = 19;
 
         vm.Abrechnung = MainViewModel.AbrechnungAnlegen(o, 2024);
         var a = vm.Abrechnung;
