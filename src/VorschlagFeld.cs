@@ -35,7 +35,7 @@ public sealed class VorschlagFeld : Grid
         }
 
     /// <summary>Name der vorschlagsgebenden Eigenschaft am Hauptmodell.</summary>
-    public string Liste { get; set; }
+    public string Liste { get; set; } = "";
 
     /// <summary>
     /// Zellenansicht für den Einsatz in einer Liste. Als Eigenschaft, damit sie sich aus der
@@ -53,6 +53,28 @@ public sealed class VorschlagFeld : Grid
                 Feldbindung.AlsZellknopf(_knopf);
             }
         }
+    }
+
+    public VorschlagFeld()
+    {
+        // The text field shows and writes what is typed itself; this binding only writes a choice
+        // from the menu, so it has nothing of its own to show.
+        _b = new Feldbindung(this, () => { });
+        ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        Grid.SetColumn(_knopf, 1);
+        Children.Add(_text);
+        Children.Add(_knopf);
+        _text.MinWidth = 0;
+        _knopf.Padding = new Thickness(8, 0, 8, 0);
+        _knopf.Margin = new Thickness(4, 0, 0, 0);
+        _knopf.VerticalAlignment = VerticalAlignment.Center;
+        _knopf.Flyout = _menue;
+        AutomationProperties.SetName(_knopf, "Vorschläge");
+        ToolTipService.SetToolTip(_knopf, "Vorschläge");
+        // Der Tipp auf den Knopf wird nicht weitergereicht.
+        _knopf.Tapped += (_, e) => e.Handled = true;
+        _menue.Opening += MenueOeffnet;
     }
 
     private void Fuellen()
