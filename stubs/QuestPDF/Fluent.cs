@@ -239,7 +239,6 @@ public static class ContainerExtensions
         return c;
     }
 
-    public static IContainer AlignLeft(this IContainer c) => Setzen(c, new Ausrichtung { Waagerecht = 0 });
     public static IContainer AlignCenter(this IContainer c) => Setzen(c, new Ausrichtung { Waagerecht = 0.5f });
     public static IContainer AlignRight(this IContainer c) => Setzen(c, new Ausrichtung { Waagerecht = 1 });
     public static IContainer AlignMiddle(this IContainer c) => Setzen(c, new Ausrichtung { Senkrecht = 0.5f });

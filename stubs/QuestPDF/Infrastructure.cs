@@ -17,10 +17,10 @@ namespace QuestPDF
 
 namespace QuestPDF.Infrastructure
 {
-    public enum LicenseType { Community, Professional, Enterprise }
+    public enum LicenseType { Community }
 
     /// <summary>Längeneinheit; intern wird in Punkt (1/72 Zoll) gerechnet.</summary>
-    public enum Unit { Point, Millimetre, Centimetre, Inch }
+    public enum Unit { Point, Millimetre }
 
     /// <summary>Seitengröße in Punkt.</summary>
     public readonly record struct PageSize(float Width, float Height);
@@ -50,13 +50,7 @@ namespace QuestPDF.Infrastructure
     internal static class Einheiten
     {
         /// <summary>In Punkt umgerechnet: 25,4 mm sind 72 pt.</summary>
-        public static float Punkte(this Unit einheit, float wert) => einheit switch
-        {
-            Unit.Millimetre => wert * 72f / 25.4f,
-            Unit.Centimetre => wert * 72f / 2.54f,
-            Unit.Inch => wert * 72f,
-            _ => wert,
-        };
+        public static float Punkte(this Unit einheit, float wert) => einheit == Unit.Millimetre ? wert * 72f / 25.4f : wert;
     }
 }
 
@@ -73,6 +67,5 @@ namespace QuestPDF.Helpers
     public static class Colors
     {
         public const string White = "#FFFFFF";
-        public const string Black = "#000000";
     }
 }
