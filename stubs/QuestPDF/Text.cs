@@ -33,7 +33,8 @@ internal static class Schriften
                 }
                 Vorrat[(stil.Familie, stil.Gewicht)] = schrift;
             }
-            return new SKFont(schrift, stil.Groesse);
+            // Unhinted, subpixel and linear metrics, so that what is measured is what is drawn.
+            return new SKFont(schrift, stil.Groesse) { Hinting = SKFontHinting.None, Subpixel = true, LinearMetrics = true };
         }
     }
 }
@@ -72,12 +73,13 @@ internal sealed class TextElement : Element
         foreach (var stueck in Stuecke)
         {
             using var schrift = Schriften.Schrift(stueck.Stil);
-            // Words, the spaces between them and line breaks, each on its own.
-            var teile = System.Text.RegularExpressions.Regex.Split(stueck.Inhalt(), @"(\n| +)");
+            // Words, the spaces between them and line breaks ("\r\n", "\r" or "\n"), each on its own;
+            // a tab counts as a space.
+            var teile = System.Text.RegularExpressions.Regex.Split(stueck.Inhalt().Replace('\t', ' '), @"(\r\n|\r|\n| +)");
             foreach (var teil in teile)
             {
                 if (teil == "") continue;
-                if (teil == "\n") { Abschliessen(); continue; }
+                if (teil is "\r\n" or "\r" or "\n") { Abschliessen(); continue; }
                 var w = schrift.MeasureText(teil);
                 if (teil.Trim() == "")
                 {

@@ -14,6 +14,8 @@ public class PdfTests
     public void EinMieterMitHeizkostenSeite()
     {
         var vm = Beispiel.Haus();
+        // A multi-line TextBox in the window writes "\r" between lines.
+        vm.Abrechnung!.Hinweistext = "Erste Zeile\rZweite Zeile";
         vm.Berechnen();
         var albers = Beispiel.Ergebnis(vm, "Albers");
 
@@ -24,6 +26,8 @@ public class PdfTests
         var seiten = Seiten(datei);
         Assert.Contains("Herr V Albers", seiten[0]);
         Assert.Contains("Grundsteuer 1.000,00 €", seiten[0]);
+        Assert.Contains("Kostenart Gesamtkosten Verteilung", seiten[0]);
+        Assert.Contains("Erste Zeile Zweite Zeile", string.Join(" ", seiten));
         Assert.True(albers.Saldo > 0);
         Assert.Contains("Ergebnis: Nachzahlung " + albers.SaldoBetrag.ToString("N2", new System.Globalization.CultureInfo("de-DE")) + " €", seiten[0]);
         // The heating information starts a page of its own after the letter.
