@@ -75,14 +75,18 @@ public class AbrechnungTests
             Assert.InRange(k.Rest, -0.02m, 0.02m);
 
         var praxis = Beispiel.Ergebnis(vm, "Dental");
-        Assert.Equal(Math.Round(praxis.Gesamtkosten * 0.19m, 2), praxis.Umsatzsteuer);
-        Assert.Equal(praxis.Gesamtkosten + praxis.Umsatzsteuer - 800m, praxis.Saldo);
+        // 275 of 366 days: 225.41 + 156.62 + 75.14 + 180 (30 of 150 m³) + 90.16 + 126.29 + 392.18
+        // (300 of 1,000) + 42.10 + 48.42 (5 of 45 m³) = 1,336.32 €; 19 % VAT 253.90 €, less 800 € paid.
+        Assert.Equal(1336.32m, praxis.Gesamtkosten);
+        Assert.Equal(253.90m, praxis.Umsatzsteuer);
+        Assert.Equal(790.22m, praxis.Saldo);
         var conrad = Beispiel.Ergebnis(vm, "Conrad");
         Assert.Equal(conrad.SummeUmlage + 85m, conrad.Brutto);
         var albers = Beispiel.Ergebnis(vm, "Albers");
         Assert.Equal(albers.Brutto - 1500m, albers.Saldo);
         Assert.Equal("Nachzahlung", albers.Status);
-        Assert.Equal(Math.Ceiling(albers.Brutto / 366 * 365 / 12), albers.NeueVorauszahlung);
+        // 1,898.41 € for 366 days is 157.77 € a month over 365 days, rounded up.
+        Assert.Equal(158m, albers.NeueVorauszahlung);
         Assert.Null(Beispiel.Ergebnis(vm, "Brandt").NeueVorauszahlung);
 
         var de = new System.Globalization.CultureInfo("de-DE");

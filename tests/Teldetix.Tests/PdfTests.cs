@@ -38,6 +38,26 @@ public class PdfTests
     }
 
     [Fact]
+    public void VerwalterAlsAbsenderUndKonto()
+    {
+        var vm = Beispiel.Haus();
+        var v = vm.Verwalter;
+        v.Firma = "Verwaltung Berger"; v.Strasse = "Hauptstraße 5"; v.PlzOrt = "12345 Musterstadt";
+        v.Bank = "Musterbank"; v.Iban = "DE89370400440532013000";
+        vm.Speichern();
+
+        var neu = new MainViewModel();
+        neu.Laden(vm.Pfad);
+        neu.Berechnen();
+        var seite = Seiten(neu.PdfErzeugen(Beispiel.Ergebnis(neu, "Albers")))[0];
+
+        Assert.Contains("Verwaltung Berger", seite);
+        Assert.Contains("Hauptstraße 5", seite);
+        // The object has no IBAN of its own, so the back payment goes to the manager's account.
+        Assert.Contains("auf unser Konto IBAN DE89370400440532013000 (Musterbank)", seite);
+    }
+
+    [Fact]
     public void SammelPdfZaehltSeitenJeMieter()
     {
         var vm = Beispiel.Leer();

@@ -78,4 +78,20 @@ public class SpeicherTests
         Assert.Equal("Objekt 1", Speicher.Laden(anders).Objekte.Single().Name);
         Assert.Equal(anders, Einstellungen.Aktuell.Datenpfad);
     }
+
+    [Fact]
+    public void FehlerprotokollWirdAngehaengtUndAbgeloest()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(Protokoll.Datei)!);
+        File.WriteAllText(Protokoll.Datei, new string('x', 1_000_001));
+
+        Protokoll.Fehler(new InvalidOperationException("erster"), "Laden");
+        Protokoll.Fehler(new IOException("zweiter"), "Speichern");
+
+        // Past about 1 MB the old log moves aside and a fresh one begins.
+        Assert.Equal(1_000_001, new FileInfo(Path.ChangeExtension(Protokoll.Datei, ".alt.log")).Length);
+        var text = File.ReadAllText(Protokoll.Datei);
+        Assert.Contains("FEHLER Laden" + Environment.NewLine + "System.InvalidOperationException: erster", text);
+        Assert.Contains("FEHLER Speichern" + Environment.NewLine + "System.IO.IOException: zweiter", text);
+    }
 }
