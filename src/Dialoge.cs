@@ -101,7 +101,7 @@ public static class Dialoge
     // protokolliert und gemeldet statt weitergereicht.
     public static void Oeffnen(string pfad)
     {
-        try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(pfad) { UseShellExecute = true }); }
+        try { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(pfad) { UseShellExecute = true })?.Dispose(); }
         catch (Exception ex)
         {
             Protokoll.Fehler(ex, "Öffnen: " + pfad);

@@ -40,8 +40,8 @@ public class MainViewModel : Bindable
         set
         {
             // The handler is detached from the old units before switching, so their changes no
-            // longer reach the new selection.
-            if (_objekt != null) _objekt.Einheiten.CollectionChanged -= EinheitenGeaendert;
+            // longer reach the new selection. The same object written back keeps it.
+            if (_objekt != null && _objekt != value) _objekt.Einheiten.CollectionChanged -= EinheitenGeaendert;
             if (!Set(ref _objekt, value)) return;
             if (value != null) value.Einheiten.CollectionChanged += EinheitenGeaendert;
             Spiegeln(value?.Einheiten, EinheitenAuswahl);
@@ -137,7 +137,7 @@ public class MainViewModel : Bindable
         get => _abrechnung;
         set
         {
-            if (_abrechnung != null) _abrechnung.Zaehlerarten.CollectionChanged -= ZaehlerGeaendert;
+            if (_abrechnung != null && _abrechnung != value) _abrechnung.Zaehlerarten.CollectionChanged -= ZaehlerGeaendert;
             if (!Set(ref _abrechnung, value)) return;
             if (value != null) value.Zaehlerarten.CollectionChanged += ZaehlerGeaendert;
             Spiegeln(value?.Zaehlerarten, ZaehlerAuswahl);

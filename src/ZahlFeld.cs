@@ -118,7 +118,7 @@ public sealed class ZahlFeld : TextBox
         {
             // Empty input clears only nullable properties; otherwise it becomes 0 of the base
             // type.
-            wert = umkehrbar ? (object?)null : (basis == typeof(int) ? 0 : decimal.Zero);
+            wert = umkehrbar ? (object?)null : (basis == typeof(int) ? (object)0 : decimal.Zero);
         }
         else if (basis == typeof(int) && int.TryParse(t, NumberStyles.Integer | NumberStyles.AllowThousands, De, out int ganz))
         {

@@ -76,7 +76,11 @@ public sealed partial class EinstellungenSeite : UserControl, ISeite
         Versionshinweis.Text = "";
         try
         {
-            _versionen.AddRange(await UpdateDienst.Versionen());
+            var geladen = await UpdateDienst.Versionen();
+            // A load started meanwhile has filled the lists too: only this result stays.
+            _versionen.Clear();
+            Versionswahl.Items.Clear();
+            _versionen.AddRange(geladen);
 
             for (int i = 0; i < _versionen.Count; i++)
             {

@@ -28,6 +28,11 @@ public static class ExcelImport
 
         /// <summary>Monatsspalten oder „Gesamt NK“ vorhanden.</summary>
         public bool HatZahlungen => Spalten.ContainsKey("monat0") || Spalten.ContainsKey("nkgesamt");
+
+        /// <summary>Straßen der Liegenschaften wie in MieterLesen: aus der Spalte je Zeile, sonst über dem Kopf.</summary>
+        public string Strassen => string.Join("|", (Spalten.ContainsKey("liegenschaft")
+                ? Zeilen.Skip(Kopf + 1).Select(z => Feld(z, Spalten, "liegenschaft")) : [Liegenschaft])
+            .Select(l => Schluessel(AdresseZerlegen(l).Strasse)).Where(s => s != "").Distinct().Order());
     }
 
     /// <summary>Beschriftungen der Monatsspalten Jan … Dez.</summary>
@@ -68,7 +73,7 @@ public static class ExcelImport
         // die neuere Datei wird genommen.
         var alt = alleBlätter
             .Where(b => b.HatZahlungen && b.Jahr != null)
-            .GroupBy(b => (Schluessel(AdresseZerlegen(b.Liegenschaft).Strasse), Schluessel(b.Praefix), b.Jahr))
+            .GroupBy(b => (b.Strassen, Schluessel(b.Praefix), b.Jahr))
             .Where(g => g.Count() > 1);
         // GroupBy reads alleBlätter completely before the first group is produced, so removing
         // sheets inside this loop does not disturb the enumeration.
@@ -472,6 +477,8 @@ public static class ExcelImport
             case decimal dec: return dec;
             case string s when s.Trim() != "":
                 var t = s.Replace("€", "").Replace("m²", "").Trim();
+                // Ein einzelner Punkt ohne Komma, dem nicht genau drei Ziffern folgen, gilt als Dezimaltrenner.
+                if (!t.Contains(',') && t.Count(c => c is '.') == 1 && t.Length - t.IndexOf('.') - 1 != 3) t = t.Replace('.', ',');
                 // The German format is tried first, so "1.234,50" gives 1234.50.
                 if (decimal.TryParse(t, NumberStyles.Number, CultureInfo.GetCultureInfo("de-DE"), out var de)) return de;
                 if (decimal.TryParse(t, NumberStyles.Number, CultureInfo.InvariantCulture, out var en)) return en;

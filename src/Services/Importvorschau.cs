@@ -173,7 +173,7 @@ public static class ImportUebernahme
                             Id = mieter.Id, EinheitId = mieter.EinheitId, Name = mieter.Name, Vorname = mieter.Vorname,
                             Personen = im.Personen ?? mieter.Personen,
                             Einzug = im.Einzug is { } s && s < mieter.Einzug ? s : mieter.Einzug,
-                            Auszug = mieter.Auszug ?? im.Auszug
+                            Auszug = mieter.Auszug ?? (im.Auszug >= mieter.Einzug ? im.Auszug : null)
                         };
                         mieter = backup;
                         mieterLinear[mieterLinear.FindIndex(x => x.Id == mieter.Id)] = mieter;

@@ -17,6 +17,10 @@ public class AbrechnungTests
         Assert.Equal(a.Zaehlerarten[2].Id, a.Heizung.HeizungZaehlerId);
         Assert.Equal(a.Zaehlerarten[2].Id, Beispiel.Kosten(a, "Heizkosten").ZaehlerId);
         Assert.Same(a, Assert.Single(vm.Objekt!.Abrechnungen));
+        // Writing back the selected statement keeps added meter types in the choice.
+        vm.Abrechnung = a;
+        a.Zaehlerarten.Add(new Zaehlerart { Name = "Strom" });
+        Assert.Equal(a.Zaehlerarten, vm.ZaehlerAuswahl);
     }
 
     [Fact]

@@ -147,6 +147,17 @@ public class ExcelTests
 
         Assert.Equal(new[] { "Neu" }, daten.Objekte.Single().Mieter.Select(m => m.Nachname));
         Assert.Contains(daten.Warnungen, w => w.StartsWith("alt.xlsx › 2024: ebenfalls Zahlungsliste 2024 – ignoriert"));
+
+        // A property per row and none above the header: the lists of two properties are both read.
+        object?[] jeZeile = ["Liegenschaft", "Whg", "Qm", "Nachname", .. Monate, "BEKOVZ"];
+        var ring = Mappe(ordner, "ring.xlsx", "2024", jeZeile, ["Ringstraße 7, 54321 Dorf", "1", "72.5", "Ring", .. Enumerable.Repeat("bez.", 12), 100]);
+        var berg = Mappe(ordner, "berg.xlsx", "2024", jeZeile, ["Bergweg 2, 54321 Dorf", "1", 60, "Berg", .. Enumerable.Repeat("bez.", 12), 100]);
+
+        daten = ExcelImport.Lesen([ring, berg]);
+
+        Assert.Equal(new[] { "Ring", "Berg" }, daten.Objekte.Select(o => o.Mieter.Single().Nachname));
+        // A text area with a decimal point, not followed by three digits, is not read as thousands.
+        Assert.Equal(72.5m, daten.Objekte[0].Einheiten.Single().Flaeche);
     }
 
     [Fact]

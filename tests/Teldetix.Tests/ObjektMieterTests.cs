@@ -78,6 +78,8 @@ public class ObjektMieterTests
     public void FreieEinheiten()
     {
         var vm = Beispiel.Leer();
+        // Writing back the selected object, as a binding does, keeps its units in the choice.
+        vm.Objekt = vm.Objekt;
         var belegt = Beispiel.Einheit(vm, "1", 50);
         var frei = Beispiel.Einheit(vm, "2", 50);
         var geraeumt = Beispiel.Einheit(vm, "3", 50);
