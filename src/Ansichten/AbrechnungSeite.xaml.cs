@@ -2,31 +2,16 @@ namespace Nebenkostenabrechnung.Ansichten
 {
     using System;
     using System.Collections.Generic;
-    using System.CodeDom.Compiler;
     using System.IO;
     using System.Linq;
-    using System.Runtime.CompilerServices;
-    using System.Runtime.InteropServices;
     using System.Threading.Tasks;
-    using Windows.Foundation;
-    using Windows.Foundation.Collections;
-    using Microsoft.UI;
     using Microsoft.UI.Xaml;
     using Microsoft.UI.Xaml.Automation;
     using Microsoft.UI.Xaml.Controls;
-    using Microsoft.UI.Xaml.Controls.Primitives;
-    using Microsoft.UI.Xaml.Data;
-    using Microsoft.UI.Xaml.Input;
-    using Microsoft.UI.Xaml.Markup;
     using Microsoft.UI.Xaml.Media;
-    using Microsoft.UI.Xaml.Navigation;
-    using Microsoft.UI.Xaml.Shapes;
-    using Windows.UI;
-    using CommunityToolkit.WinUI.UI.Controls;
 
     using Nebenkostenabrechnung.Models;
     using Nebenkostenabrechnung.Services;
-    using WinRT;
 
     /// <summary>
     /// Die Seite einer Abrechnung: Zeitraum, Kosten, Zähler, Heizung, Vorauszahlungen und Ergebnis.
@@ -151,9 +136,8 @@ namespace Nebenkostenabrechnung.Ansichten
 
         public void Aktualisieren()
         {
-            // Index 5 is the sixth tab, Ergebnis. Only that tab is recomputed when the page is
-            // refreshed.
-            if (Bereich == 5) Berechnen();   // im Ergebnis neu berechnen
+            // Only the Ergebnis tab is recomputed when the page is refreshed.
+            if (Bereich == ErgebnisIndex) Berechnen();   // im Ergebnis neu berechnen
         }
 
         // -----------------------------------------------------------------
@@ -217,7 +201,7 @@ namespace Nebenkostenabrechnung.Ansichten
             vm.SummenAktualisieren();
             // On the Ergebnis tab the result is recomputed each time the tab is entered, after the
             // sums have been updated.
-            if (wahl == 5) Berechnen();
+            if (wahl == ErgebnisIndex) Berechnen();
         }
 
         /// <summary>
