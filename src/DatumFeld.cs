@@ -28,9 +28,9 @@ public sealed class DatumFeld : Grid
 
     public string Feld
     {
-            get => _text.Feld;
-            set => _text.Feld = value;
-        }
+        get => _text.Feld;
+        set => _text.Feld = value;
+    }
 
     /// <summary>
     /// Zellenansicht für den Einsatz in einer Liste. Als Eigenschaft, damit sie sich aus der

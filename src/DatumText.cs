@@ -22,9 +22,9 @@ public sealed class DatumText : TextBox
 
     public string Feld
     {
-            get => _b.Feld;
-            set => _b.Feld = value;
-        }
+        get => _b.Feld;
+        set => _b.Feld = value;
+    }
 
     /// <summary>Zellenansicht für den Einsatz in einer Liste.</summary>
     public bool Zelle

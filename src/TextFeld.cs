@@ -14,9 +14,9 @@ public sealed class TextFeld : TextBox
 
     public string Feld
     {
-            get => _b.Feld;
-            set => _b.Feld = value;
-        }
+        get => _b.Feld;
+        set => _b.Feld = value;
+    }
 
     /// <summary>
     /// Zellenansicht für den Einsatz in einer Liste (kein eigener Rahmen, durchsichtiger

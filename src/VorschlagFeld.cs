@@ -26,13 +26,13 @@ public sealed class VorschlagFeld : Grid
 
     public string Feld
     {
-            get => _b.Feld;
-            set
-            {
-                _b.Feld = value;
-                _text.Feld = value;
-            }
+        get => _b.Feld;
+        set
+        {
+            _b.Feld = value;
+            _text.Feld = value;
         }
+    }
 
     /// <summary>Name der vorschlagsgebenden Eigenschaft am Hauptmodell.</summary>
     public string Liste { get; set; } = "";

@@ -19,15 +19,15 @@ public sealed class ZahlFeld : TextBox
 
     public string Feld
     {
-            get => _b.Feld;
-            set => _b.Feld = value;
-        }
+        get => _b.Feld;
+        set => _b.Feld = value;
+    }
 
     public string SichtbarWenn
     {
-            get => _b.SichtbarWenn;
-            set => _b.SichtbarWenn = value;
-        }
+        get => _b.SichtbarWenn;
+        set => _b.SichtbarWenn = value;
+    }
 
     /// <summary>
     /// Zellenansicht für den Einsatz in einer Liste (kein eigener Rahmen, durchsichtiger
