@@ -41,16 +41,16 @@ public static class Dialoge
 
     private static ContentDialog Bauen(string titel, string text)
     {
-        var zeigen = new ContentDialog { Title = titel };
+        var dialog = new ContentDialog { Title = titel };
         // Long text scrolls beyond 420 pixels and can be selected and copied.
-        zeigen.Content = new ScrollViewer
+        dialog.Content = new ScrollViewer
         {
             MaxHeight = 420,
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
             Content = new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap, IsTextSelectionEnabled = true }
         };
-        Gestalten(zeigen);
-        return zeigen;
+        Gestalten(dialog);
+        return dialog;
     }
 
     // Übernimmt den Dialogstil aus den Anwendungsressourcen, falls vorhanden.
@@ -63,10 +63,10 @@ public static class Dialoge
 
     public static Task Hinweis(string titel, string text)
     {
-        var zeigen = Bauen(titel, text);
-        zeigen.CloseButtonText = "OK";
-        zeigen.DefaultButton = ContentDialogButton.Close;
-        return Zeigen(zeigen);
+        var dialog = Bauen(titel, text);
+        dialog.CloseButtonText = "OK";
+        dialog.DefaultButton = ContentDialogButton.Close;
+        return Zeigen(dialog);
     }
 
     // Gibt Primary, Secondary oder None zurück.

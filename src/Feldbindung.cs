@@ -55,18 +55,18 @@ internal sealed class Feldbindung
 
     public void Schreib(object? wert)
     {
-        PropertyInfo? informationen = Eigenschaft;
-        if (informationen is null || !informationen.CanWrite)
+        PropertyInfo? eigenschaft = Eigenschaft;
+        if (eigenschaft is null || !eigenschaft.CanWrite)
         {
             return;
         }
         // Equal values are not written. This keeps WertGeaendert to real changes and stops the
         // PropertyChanged echo, which redisplays the field, from writing the same value again.
-        if (Equals(informationen.GetValue(Quelle), wert))
+        if (Equals(eigenschaft.GetValue(Quelle), wert))
         {
             return;
         }
-        informationen.SetValue(Quelle, wert);
+        eigenschaft.SetValue(Quelle, wert);
         WertGeaendert?.Invoke();
     }
 

@@ -98,7 +98,7 @@ public sealed class ZahlFeld : TextBox
         {
             return;
         }
-        bool umkehrbar = Nullable.GetUnderlyingType(typ) is not null;
+        bool nullbar = Nullable.GetUnderlyingType(typ) is not null;
         Type basis = Nullable.GetUnderlyingType(typ) ?? typ;
 
         // Currency and percent signs, normal spaces and non-breaking spaces are removed, so
@@ -118,7 +118,7 @@ public sealed class ZahlFeld : TextBox
         {
             // Empty input clears only nullable properties; otherwise it becomes 0 of the base
             // type.
-            wert = umkehrbar ? (object?)null : (basis == typeof(int) ? (object)0 : decimal.Zero);
+            wert = nullbar ? (object?)null : (basis == typeof(int) ? (object)0 : decimal.Zero);
         }
         else if (basis == typeof(int) && int.TryParse(t, NumberStyles.Integer | NumberStyles.AllowThousands, De, out int ganz))
         {

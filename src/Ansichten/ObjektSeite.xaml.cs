@@ -32,7 +32,7 @@ namespace Nebenkostenabrechnung.Ansichten
         {
             // The clicked row's DataContext identifies the unit; any other sender is ignored.
             if (vm.Objekt == null || (sender as FrameworkElement)?.DataContext is not Einheit einheit) return;
-            var nb = new NumberBox
+            var anzahl = new NumberBox
             {
                 Header = "Anzahl Zimmer bzw. Teile",
                 Value = 2,
@@ -52,17 +52,17 @@ namespace Nebenkostenabrechnung.Ansichten
                        "(Zimmer plus Anteil an Küche, Bad, Flur). Die bisherigen Mieter bleiben bei Teil „a“.\n\n" +
                        "Achtung: Wird eine ältere Abrechnung dieses Objekts neu erstellt, rechnet sie mit der geteilten Fläche."
             });
-            stapel.Children.Add(nb);
+            stapel.Children.Add(anzahl);
             dlg.Content = stapel;
             dlg.PrimaryButtonText = "Teilen";
             dlg.CloseButtonText = "Abbrechen";
             dlg.DefaultButton = ContentDialogButton.Primary;
             Dialoge.Gestalten(dlg);
             // A cleared NumberBox reports NaN, so an empty entry cancels like Abbrechen.
-            if (await Dialoge.Zeigen(dlg) != ContentDialogResult.Primary || double.IsNaN(nb.Value)) return;
+            if (await Dialoge.Zeigen(dlg) != ContentDialogResult.Primary || double.IsNaN(anzahl.Value)) return;
             // Typed fractions are rounded: 2.6 gives 3, and Math.Round rounds 2.5 to even, giving
             // 2.
-            var teile = vm.Objekt.EinheitTeilen(einheit, (int)Math.Round(nb.Value));
+            var teile = vm.Objekt.EinheitTeilen(einheit, (int)Math.Round(anzahl.Value));
             // Guarded because the split may return no parts.
             if (teile.Count > 0) Einheiten.ScrollIntoView(teile[^1], null);
         }
