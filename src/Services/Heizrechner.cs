@@ -63,12 +63,12 @@ public static class Heizrechner
 
         // CO₂-Kosten: Vermieteranteil gestaffelt nach kg/m² und Jahr
         decimal co2 = h.Co2Entfaellt ? 0m : Math.Max(0, h.Co2Kosten);
-        decimal co2Menge = 0, co2Anteil = 0;
+        decimal co2JeQm = 0, co2Anteil = 0;
         if (co2 > 0)
         {
             if (flaeche > 0 && tage > 0 && h.Co2Menge > 0)
-                co2Menge = h.Co2Menge / flaeche * (tage >= 365 ? 1m : 365m / tage);
-            co2Anteil = h.Co2Nichtwohngebaeude ? 0.5m : (co2Menge > 0 ? Co2VermieterAnteil(co2Menge) : 0m);
+                co2JeQm = h.Co2Menge / flaeche * (tage >= 365 ? 1m : 365m / tage);
+            co2Anteil = h.Co2Nichtwohngebaeude ? 0.5m : (co2JeQm > 0 ? Co2VermieterAnteil(co2JeQm) : 0m);
         }
         decimal co2VomVermieter = Rechner.R2(co2 * co2Anteil);
         // The landlord's CO₂ share is removed before the hot-water split, so neither hot water nor
@@ -105,7 +105,7 @@ public static class Heizrechner
 
         return new HeizkostenErgebnis(liefermenge, lieferwert, preis, verbrauch, brennstoff,
             nebenkosten, gesamt, wwKwh, wwBrennstoff, wwAnteil, vomWarmwasser, vomHeizen,
-            co2, co2 > 0 ? h.Co2Menge : 0, co2 > 0 ? flaeche : 0, co2Menge, co2Anteil,
+            co2, co2 > 0 ? h.Co2Menge : 0, co2 > 0 ? flaeche : 0, co2JeQm, co2Anteil,
             co2VomVermieter, co2 - co2VomVermieter, energieKwh, wwGrundlage);
     }
 
