@@ -190,8 +190,8 @@ public static class ExcelImport
                 };
                 // Month labels must match exactly after normalisation, so "März" matches and "Mär"
                 // does not.
-                var i2 = Array.IndexOf(Monate, t);
-                if (i2 >= 0) feld = "monat" + i2;
+                var monat = Array.IndexOf(Monate, t);
+                if (monat >= 0) feld = "monat" + monat;
                 // If a label repeats, the first column keeps the field.
                 if (feld != null && !sp.ContainsKey(feld)) sp[feld] = c;
             }
@@ -396,9 +396,9 @@ public static class ExcelImport
                 // A number directly before "NK" takes precedence over the first number in the
                 // cell. So "3/12 NK" yields 12, while "3/12" without "NK" yields 3.
                 var nkMonate = Regex.Match(monate, @"(\d+)\s*NK", RegexOptions.IgnoreCase);
-                var anyCount = Regex.Match(monate, @"\d+");
+                var ersteZahl = Regex.Match(monate, @"\d+");
                 var zeitMonate = nkMonate.Success ? int.Parse(nkMonate.Groups[1].Value)
-                    : anyCount.Success ? int.Parse(anyCount.Value) : 0;
+                    : ersteZahl.Success ? int.Parse(ersteZahl.Value) : 0;
                 var rate = Zahl(Wert(z, sp, "bekovz")) ?? 0;
                 var gesamt = Zahl(Wert(z, sp, "nkgesamt")) ?? 0;
                 // Rows with neither months nor a total add nothing, so blank payment cells do not
@@ -420,16 +420,16 @@ public static class ExcelImport
             // „x“ heißt „nicht berücksichtigt“ – für diese Monate wird keine BEKOVZ verlangt.
             decimal betrag = Zahl(Wert(z, sp, "bekovz")) ?? 0;
             int soll = 0, bezahlt = 0;
-            for (int m2 = 0; m2 < 12; m2++)
+            for (int monatNr = 0; monatNr < 12; monatNr++)
             {
-                var monat = Feld(z, sp, "monat" + m2);
+                var monat = Feld(z, sp, "monat" + monatNr);
                 // "x" leaves the month out entirely: it is neither due nor part of the occupied
                 // range. An empty cell is due but unpaid, and it still extends the range.
                 if (monat.Equals("x", StringComparison.OrdinalIgnoreCase)) continue;
                 soll++;
                 if (monat != "") bezahlt++;
-                m.ErsterMonat = Math.Min(m.ErsterMonat, m2);
-                m.LetzterMonat = Math.Max(m.LetzterMonat, m2);
+                m.ErsterMonat = Math.Min(m.ErsterMonat, monatNr);
+                m.LetzterMonat = Math.Max(m.LetzterMonat, monatNr);
             }
             // A row marked "x" in all twelve months adds nothing.
             if (soll == 0) continue;

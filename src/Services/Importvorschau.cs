@@ -123,7 +123,7 @@ public static class ImportUebernahme
                     last.Auszug = new DateTime(last.Jahr!.Value, 12, 31);
             }
 
-            var mieterLinear = o.Mieter.ToList();
+            var mieterListe = o.Mieter.ToList();
             // Rows run in ascending year order, with rows lacking a year first. Earlier years then
             // create tenants and set dates before later years merge into them.
             foreach (var im in io.Mieter.OrderBy(m => m.Jahr ?? 0))
@@ -131,7 +131,7 @@ public static class ImportUebernahme
                 var einheit = EnsureEinheit(im.Einheit,
                     io.Einheiten.FirstOrDefault(x => K(x.Nummer) == K(im.Einheit)));
 
-                Mieter? mieter = mieterLinear.FirstOrDefault(m =>
+                Mieter? mieter = mieterListe.FirstOrDefault(m =>
                     m.EinheitId == einheit.Id && K(m.Name) == K(im.Nachname) && K(m.Vorname) == K(im.Vorname));
                 var hinweis = string.Join(", ", new[] { im.Nachname, im.Vorname }.Where(s => s != ""));
                 var zeitraum = (im.Einzug is { } einzug ? "ab " + einzug.ToString("dd.MM.yyyy") : "Einzug unbekannt") +
@@ -149,7 +149,7 @@ public static class ImportUebernahme
                     if (ausfuehren) o.Mieter.Add(mieter);
                     // This list is extended in a preview too, so the same tenant's row for a later
                     // year is matched instead of reported as new again.
-                    mieterLinear.Add(mieter);
+                    mieterListe.Add(mieter);
                     z.Add(new ImportZeile(io.Strasse, "Mieter", $"{hinweis} ({im.Einheit})",
                         $"{zeitraum} · {(im.Personen is { } p ? $"{p} Pers." : "Personen unbekannt (1 angenommen)")}", "neu"));
                 }
@@ -168,15 +168,15 @@ public static class ImportUebernahme
                     // against the state a real run would have reached.
                     if (!ausfuehren)
                     {
-                        var backup = new Mieter
+                        var kopie = new Mieter
                         {
                             Id = mieter.Id, EinheitId = mieter.EinheitId, Name = mieter.Name, Vorname = mieter.Vorname,
                             Personen = im.Personen ?? mieter.Personen,
                             Einzug = im.Einzug is { } s && s < mieter.Einzug ? s : mieter.Einzug,
                             Auszug = mieter.Auszug ?? (im.Auszug >= mieter.Einzug ? im.Auszug : null)
                         };
-                        mieter = backup;
-                        mieterLinear[mieterLinear.FindIndex(x => x.Id == mieter.Id)] = mieter;
+                        mieter = kopie;
+                        mieterListe[mieterListe.FindIndex(x => x.Id == mieter.Id)] = mieter;
                     }
 
                     z.Add(new ImportZeile(io.Strasse, "Mieter", $"{hinweis} ({im.Einheit})",
