@@ -56,28 +56,28 @@ public static class ExcelExport
         blatt.Range(kopfZeile + 1, 5, summe, kopf.Count).Style.NumberFormat.Format = Betrag;
 
         // Kontrolle je Kostenposition
-        var k0 = summe + 2;
-        blatt.Cell(k0, 1).Value = "Kontrolle je Kostenposition";
-        blatt.Cell(k0, 1).Style.Font.Bold = true;
+        var kontrollTitel = summe + 2;
+        blatt.Cell(kontrollTitel, 1).Value = "Kontrolle je Kostenposition";
+        blatt.Cell(kontrollTitel, 1).Style.Font.Bold = true;
         string[] kontrollKopf = { "Kostenposition", "Gesamt", "Verteilt", "Rest" };
-        for (var s = 0; s < kontrollKopf.Length; s++) blatt.Cell(k0 + 1, s + 1).Value = kontrollKopf[s];
-        blatt.Row(k0 + 1).Style.Font.Bold = true;
-        var kz = k0 + 1;
+        for (var s = 0; s < kontrollKopf.Length; s++) blatt.Cell(kontrollTitel + 1, s + 1).Value = kontrollKopf[s];
+        blatt.Row(kontrollTitel + 1).Style.Font.Bold = true;
+        var kontrollZeile = kontrollTitel + 1;
         foreach (var k in ergebnis.Kontrolle)
         {
-            kz++;
-            blatt.Cell(kz, 1).Value = k.Bezeichnung;
-            blatt.Cell(kz, 2).Value = k.Gesamt;
-            blatt.Cell(kz, 3).Value = k.Verteilt;
-            blatt.Cell(kz, 4).Value = k.Rest;
+            kontrollZeile++;
+            blatt.Cell(kontrollZeile, 1).Value = k.Bezeichnung;
+            blatt.Cell(kontrollZeile, 2).Value = k.Gesamt;
+            blatt.Cell(kontrollZeile, 3).Value = k.Verteilt;
+            blatt.Cell(kontrollZeile, 4).Value = k.Rest;
         }
-        blatt.Range(k0 + 2, 2, Math.Max(kz, k0 + 2), 4).Style.NumberFormat.Format = Betrag;
+        blatt.Range(kontrollTitel + 2, 2, Math.Max(kontrollZeile, kontrollTitel + 2), 4).Style.NumberFormat.Format = Betrag;
 
         // Prüfhinweise
-        var w0 = kz + 2;
-        blatt.Cell(w0, 1).Value = ergebnis.Warnungen.Count == 0 ? "Keine Prüfhinweise." : "Prüfhinweise";
-        blatt.Cell(w0, 1).Style.Font.Bold = true;
-        for (var i = 0; i < ergebnis.Warnungen.Count; i++) blatt.Cell(w0 + 1 + i, 1).Value = ergebnis.Warnungen[i];
+        var hinweisZeile = kontrollZeile + 2;
+        blatt.Cell(hinweisZeile, 1).Value = ergebnis.Warnungen.Count == 0 ? "Keine Prüfhinweise." : "Prüfhinweise";
+        blatt.Cell(hinweisZeile, 1).Style.Font.Bold = true;
+        for (var i = 0; i < ergebnis.Warnungen.Count; i++) blatt.Cell(hinweisZeile + 1 + i, 1).Value = ergebnis.Warnungen[i];
 
         blatt.Columns(1, kopf.Count).AdjustToContents(kopfZeile, summe);
         mappe.SaveAs(datei);

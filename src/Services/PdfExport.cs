@@ -194,30 +194,30 @@ public static class PdfExport
             {
                 t.ColumnsDefinition(cd =>
                 {
-                    // Four columns hold two label/value pairs per row. Each gr call adds exactly
+                    // Four columns hold two label/value pairs per row. Each Angabe call adds exactly
                     // two cells.
                     cd.ConstantColumn(36, Unit.Millimetre);
                     cd.RelativeColumn(1.5f);
                     cd.ConstantColumn(26, Unit.Millimetre);
                     cd.RelativeColumn(1f);
                 });
-                void gr(string k, string w)
+                void Angabe(string k, string w)
                 {
                     t.Cell().Text(k).FontColor(TextGrau);
                     t.Cell().Text(w).SemiBold();
                 }
-                gr("Objekt:", objekt.Anschrift);
-                gr("Wohneinheit:", m.EinheitAnzeige);
-                gr("Abrechnungszeitraum:", $"{abr.Von:dd.MM.yyyy} – {abr.Bis:dd.MM.yyyy}");
-                gr("Wohnfläche:", m.Einheit == null ? "" : m.Einheit.Flaeche.ToString("N2", De) + " m²");
-                gr("Ihr Nutzungszeitraum:", $"{m.Von:dd.MM.yyyy} – {m.Bis:dd.MM.yyyy} ({m.Tage} Tage)");
-                gr("Personen:", mi.Personen.ToString(De));
+                Angabe("Objekt:", objekt.Anschrift);
+                Angabe("Wohneinheit:", m.EinheitAnzeige);
+                Angabe("Abrechnungszeitraum:", $"{abr.Von:dd.MM.yyyy} – {abr.Bis:dd.MM.yyyy}");
+                Angabe("Wohnfläche:", m.Einheit == null ? "" : m.Einheit.Flaeche.ToString("N2", De) + " m²");
+                Angabe("Ihr Nutzungszeitraum:", $"{m.Von:dd.MM.yyyy} – {m.Bis:dd.MM.yyyy} ({m.Tage} Tage)");
+                Angabe("Personen:", mi.Personen.ToString(De));
                 if (!string.IsNullOrWhiteSpace(objekt.Vermieter))
                 {
-                    gr("Vermieter:", objekt.Vermieter);
+                    Angabe("Vermieter:", objekt.Vermieter);
                     // The six fixed pairs fill three rows. The landlord pair would leave a half
                     // row, so this empty pair completes it.
-                    gr("", "");
+                    Angabe("", "");
                 }
             });
 
@@ -251,14 +251,14 @@ public static class PdfExport
                 // four cells therefore share one background: the first line is white, the second
                 // tinted, and so on.
                 bool gerade = false;
-                IContainer gs()
+                IContainer Zelle()
                 {
                     return t.Cell().Background(gerade ? Colors.White : Zeilenwechsel)
                             .BorderBottom(0.4f).BorderColor(Linie).PaddingVertical(2).PaddingHorizontal(4);
                 }
                 // Always adds four cells (text spanning three columns, amount in the fourth), so
                 // every sum line closes a table row.
-                void gt(string text, decimal betrag, bool fett = false, string? farbe = null)
+                void Summenzeile(string text, decimal betrag, bool fett = false, string? farbe = null)
                 {
                     t.Cell().ColumnSpan(3).PaddingVertical(3).PaddingHorizontal(4).Text(text).Bold();
                     var b = t.Cell().PaddingVertical(3).PaddingHorizontal(4).AlignRight().Text(E(betrag));
@@ -268,38 +268,38 @@ public static class PdfExport
                 foreach (var z in m.Zeilen)
                 {
                     gerade = !gerade;
-                    gs().Text(z.Bezeichnung);
-                    gs().AlignRight().Text(E(z.Gesamtbetrag));
-                    gs().Text(tx =>
+                    Zelle().Text(z.Bezeichnung);
+                    Zelle().AlignRight().Text(E(z.Gesamtbetrag));
+                    Zelle().Text(tx =>
                     {
                         tx.Span(z.Schluessel + ": ").FontSize(8).FontColor(TextGrau);
                         tx.Span(z.Berechnung).FontSize(8);
                     });
-                    gs().AlignRight().Text(E(z.Betrag));
+                    Zelle().AlignRight().Text(E(z.Betrag));
                 }
 
                 // In den Gesamtkosten stecken ggf. Umsatzsteuer, weitere Kosten und Vorauszahlungen.
                 // Davon wird nur das ausgewiesen, was auch wirklich enthalten ist.
                 var netto = m.UmsatzsteuerProzent > 0;
-                gt(netto ? "Summe umlagefähige Kosten (netto)" : "Summe umlagefähige Kosten", m.SummeUmlage, true);
+                Summenzeile(netto ? "Summe umlagefähige Kosten (netto)" : "Summe umlagefähige Kosten", m.SummeUmlage, true);
                 foreach (var e in m.Einzel)
-                    gt("zzgl. " + e.Bezeichnung, e.Betrag);
+                    Summenzeile("zzgl. " + e.Bezeichnung, e.Betrag);
                 if (netto)
                 {
                     // The net subtotal is shown only when extra items sit between the allocation
                     // sum and the VAT.
-                    if (m.Einzel.Count > 0) gt("Zwischensumme netto", m.Gesamtkosten);
-                    gt("zzgl. " + m.UmsatzsteuerProzent.ToString("0.##", De) + " % Umsatzsteuer", m.Umsatzsteuer);
-                    gt("Ihre Gesamtkosten", m.Brutto, true);
+                    if (m.Einzel.Count > 0) Summenzeile("Zwischensumme netto", m.Gesamtkosten);
+                    Summenzeile("zzgl. " + m.UmsatzsteuerProzent.ToString("0.##", De) + " % Umsatzsteuer", m.Umsatzsteuer);
+                    Summenzeile("Ihre Gesamtkosten", m.Brutto, true);
                 }
                 else if (m.Einzel.Count > 0)
                 {
                     // Without VAT and without extra items, the sum line above is already the
                     // total, so no second total line is printed.
-                    gt("Ihre Gesamtkosten", m.Gesamtkosten, true);
+                    Summenzeile("Ihre Gesamtkosten", m.Gesamtkosten, true);
                 }
                 // Vorauszahlungen absetzen, sonst stimmt der Saldo nicht mit „Ihre Gesamtkosten“ zusammen
-                gt("abzgl. geleistete Vorauszahlungen", -m.Vorauszahlungen);
+                Summenzeile("abzgl. geleistete Vorauszahlungen", -m.Vorauszahlungen);
             });
 
             {
@@ -399,7 +399,7 @@ public static class PdfExport
 
         c.Column(col =>
         {
-            void gv(string text)
+            void Ueberschrift(string text)
             {
                 col.Item().PaddingTop(12).Text(text).Bold().FontColor(Akzent);
             }
@@ -407,19 +407,19 @@ public static class PdfExport
             col.Item().Text("Informationen zu Ihrer Heizkostenabrechnung").FontSize(13).Bold().FontColor(Akzent);
             col.Item().PaddingTop(2).Text($"{abr.Titel} {abr} · {m.EinheitAnzeige} · {m.MieterAnzeige}").FontColor(TextGrau);
 
-            gv("Energieträger");
+            Ueberschrift("Energieträger");
             col.Item().PaddingTop(2).Text(t =>
             {
                 t.Span("Die Heizanlage wird mit " + h.Brennstoff + " betrieben (Anteil 100 %). ");
                 // The quantity sentence is left out when no energy value was determined.
                 if (anlage.EnergieKwh > 0)
-                    t.Span($"Im Abrechnungszeitraum wurden {Plus(anlage.Verbrauchsmenge, 2)} {h.Mengeneinheit} verbraucht, das entspricht {Plus(anlage.EnergieKwh, 0)} kWh.");
+                    t.Span($"Im Abrechnungszeitraum wurden {Zahl(anlage.Verbrauchsmenge, 2)} {h.Mengeneinheit} verbraucht, das entspricht {Zahl(anlage.EnergieKwh, 0)} kWh.");
             });
 
             // The whole CO₂ block is skipped when the building has no CO₂ costs.
             if (anlage.Co2Kosten > 0)
             {
-                gv("Aufteilung der Kohlendioxidkosten (CO2KostAufG)");
+                Ueberschrift("Aufteilung der Kohlendioxidkosten (CO2KostAufG)");
 
                 col.Item().PaddingTop(2).Text(h.Co2Nichtwohngebaeude
                     ? "Die im Brennstoffpreis enthaltenen CO₂-Kosten werden bei Nichtwohngebäuden je zur Hälfte von Vermieter und Mieter getragen."
@@ -430,29 +430,29 @@ public static class PdfExport
                 {
                     t.ColumnsDefinition(cd => { cd.RelativeColumn(1); cd.ConstantColumn(45, Unit.Millimetre); });
 
-                    void gw(string k, string w, bool fett = false)
+                    void Wertzeile(string k, string w, bool fett = false)
                     {
                         t.Cell().PaddingVertical(1).Text(k);
                         var wert = t.Cell().PaddingVertical(1).AlignRight().Text(w);
                         if (fett) wert.Bold();
                     }
 
-                    if (anlage.Co2Menge > 0) gw("CO₂-Ausstoß des Gebäudes im Abrechnungszeitraum", Plus(anlage.Co2Menge, 0) + " kg");
+                    if (anlage.Co2Menge > 0) Wertzeile("CO₂-Ausstoß des Gebäudes im Abrechnungszeitraum", Zahl(anlage.Co2Menge, 0) + " kg");
                     // The per-m² rows apply only to residential buildings. For non-residential
                     // buildings the split is fixed at half each.
                     if (!h.Co2Nichtwohngebaeude)
                     {
-                        gw("Wohnfläche des Gebäudes", Plus(anlage.Co2Flaeche, 2) + " m²");
-                        gw("CO₂-Ausstoß je m² Wohnfläche und Jahr", Plus(anlage.Co2JeQm, 1) + " kg");
+                        Wertzeile("Wohnfläche des Gebäudes", Zahl(anlage.Co2Flaeche, 2) + " m²");
+                        Wertzeile("CO₂-Ausstoß je m² Wohnfläche und Jahr", Zahl(anlage.Co2JeQm, 1) + " kg");
                     }
                     // Co2VermieterAnteil is a fraction. For example, 0.3 prints as "30 % / 70 %".
-                    gw("Einstufung: Anteil Vermieter / Anteil Mieter", Plus(anlage.Co2VermieterAnteil * 100, 0) + " % / " + Plus((1 - anlage.Co2VermieterAnteil) * 100, 0) + " %");
-                    gw("CO₂-Kosten des Gebäudes", E(anlage.Co2Kosten));
-                    gw("davon trägt der Vermieter", E(anlage.Co2Vermieter));
-                    gw("davon tragen die Mieter", E(anlage.Co2Mieter));
+                    Wertzeile("Einstufung: Anteil Vermieter / Anteil Mieter", Zahl(anlage.Co2VermieterAnteil * 100, 0) + " % / " + Zahl((1 - anlage.Co2VermieterAnteil) * 100, 0) + " %");
+                    Wertzeile("CO₂-Kosten des Gebäudes", E(anlage.Co2Kosten));
+                    Wertzeile("davon trägt der Vermieter", E(anlage.Co2Vermieter));
+                    Wertzeile("davon tragen die Mieter", E(anlage.Co2Mieter));
                     // Ohne Heizung (z. B. Gewerbeeinheit) gibt es keinen Mieter-Anteil
-                    if (m.Co2Kosten is decimal co2Ich)
-                        gw("Ihr Anteil an den CO₂-Kosten", E(co2Ich), fett: true);
+                    if (m.Co2Kosten is decimal co2Anteil)
+                        Wertzeile("Ihr Anteil an den CO₂-Kosten", E(co2Anteil), fett: true);
                 });
 
                 col.Item().PaddingTop(3).Text(
@@ -465,10 +465,10 @@ public static class PdfExport
             // section and both comparisons are skipped.
             if (m.Energie is { Gesamt: > 0 } meinEnergie)
             {
-                gv("Ihr Energieverbrauch");
+                Ueberschrift("Ihr Energieverbrauch");
                 col.Item().PaddingTop(2).Text(
-                    $"Auf Ihre Einheit entfallen {Plus(meinEnergie.Gesamt)} kWh (Heizung {Plus(meinEnergie.HeizungKwh)} kWh, Warmwasser {Plus(meinEnergie.WarmwasserKwh)} kWh)" +
-                    (meinEnergie.JeQmJahr > 0 ? ", das sind " + Plus(meinEnergie.JeQmJahr) + " kWh je m² und Jahr." : ".") +
+                    $"Auf Ihre Einheit entfallen {Zahl(meinEnergie.Gesamt)} kWh (Heizung {Zahl(meinEnergie.HeizungKwh)} kWh, Warmwasser {Zahl(meinEnergie.WarmwasserKwh)} kWh)" +
+                    (meinEnergie.JeQmJahr > 0 ? ", das sind " + Zahl(meinEnergie.JeQmJahr) + " kWh je m² und Jahr." : ".") +
                     " Der Wert ist aus dem Brennstoffverbrauch der Heizanlage im Verhältnis Ihrer Heiz- und Warmwasserkosten ermittelt.")
                  .FontSize(8.5f);
 
@@ -500,7 +500,7 @@ public static class PdfExport
 
             if (!string.IsNullOrWhiteSpace(abr.EnergieHinweise))
             {
-                gv("Weitere Angaben nach § 6a Heizkostenverordnung");
+                Ueberschrift("Weitere Angaben nach § 6a Heizkostenverordnung");
                 // Splitting on both '\n' and '\r' and dropping empty entries means CRLF line ends
                 // yield no blank lines. TrimEntries also drops lines that hold only spaces.
                 foreach (var zeile in abr.EnergieHinweise.Split(new[] { '\n', '\r' }, System.StringSplitOptions.RemoveEmptyEntries | System.StringSplitOptions.TrimEntries))
@@ -531,5 +531,5 @@ public static class PdfExport
     }
 
     /// <summary>Zahl mit frei wählbarer Nachkommastellenzahl.</summary>
-    internal static string Plus(decimal v, int stellen = 0) => v.ToString("N" + stellen, De);
+    internal static string Zahl(decimal v, int stellen = 0) => v.ToString("N" + stellen, De);
 }
